@@ -264,14 +264,7 @@ namespace Zenrelor
                             Fun_ListMsg(string.Format("{0}号屏地址错误！", i));
                             continue;
                         }
-                        // Never sends a time that falls exactly on the hour: at mm:ss 00:00 it
-                        // waits one second and reads the clock again.
                         dt = DateTime.Now;
-                        if (dt.Minute == 0 && dt.Second == 0)
-                        {
-                            Thread.Sleep(1000);
-                            dt = DateTime.Now;
-                        }
                         if (ptime.radlocal.IsChecked.Value)
                         {
                             // With the local clock, it waits for the next whole second so the sent
@@ -283,10 +276,19 @@ namespace Zenrelor
                                 dt = DateTime.Now;
                             }
                         }
-                        else
+                        // Never sends a time that falls exactly on the hour: at mm:ss 00:00 it
+                        // waits one second and reads the clock again.
+                        if (dt.Minute == 0 && dt.Second == 0)
+                        {
+                            Thread.Sleep(1000);
+                            dt = DateTime.Now;
+                        }
+                        if (!ptime.radlocal.IsChecked.Value)
                         {
                             SNTPTimeClient sntpClient = new SNTPTimeClient(ClaPara.Ntp, ClaPara.Port.ToString());
-                            sntpClient.Connect();
+                            // A server that does not answer leaves the timestamp at 1900, which the
+                            // year check below reports.
+                            try { sntpClient.Connect(); } catch (Exception) { }
                             dt = sntpClient.ReceiveTimestamp;
                         }
                         // A timestamp before the year 2000 is treated as no answer from the time
@@ -322,9 +324,11 @@ namespace Zenrelor
             interval *= 1000;
             while (ClaPara.Run)
             {
+                // dtBoard is edited on the UI thread, so each pass reads a copy taken there.
+                DataTable dtPass = (DataTable)this.Dispatcher.Invoke(new Func<DataTable>(() => { return dtBoard.Copy(); }));
                 for (int i = txtcode1; i <= txtcode2; i++)
                 {
-                    drs = dtBoard.Select("code='" + i.ToString() + "'");
+                    drs = dtPass.Select("code='" + i.ToString() + "'");
                     if (drs == null || drs.Length == 0)
                     {continue; }
                     if (drs[0]["ipaddress"] == null || string.IsNullOrWhiteSpace(drs[0]["ipaddress"].ToString()))
@@ -335,14 +339,9 @@ namespace Zenrelor
                     {continue; }
                     if (!int.TryParse(drs[0]["address"].ToString(), out address))
                     {continue; }
-                    // Same hour-boundary and whole-second rules as the one-shot send in
+                    // Same whole-second, hour-boundary and year rules as the one-shot send in
                     // btntime_Click.
                     dt = DateTime.Now;
-                    if (dt.Minute == 0 && dt.Second == 0)
-                    {
-                        Thread.Sleep(1000);
-                        dt = DateTime.Now;
-                    }
                     if (chklocal)
                     {
                         if (dt.Millisecond > 10)
@@ -351,11 +350,23 @@ namespace Zenrelor
                             dt = DateTime.Now;
                         }
                     }
-                    else
+                    if (dt.Minute == 0 && dt.Second == 0)
+                    {
+                        Thread.Sleep(1000);
+                        dt = DateTime.Now;
+                    }
+                    if (!chklocal)
                     {
                         SNTPTimeClient sntpClient = new SNTPTimeClient(ClaPara.Ntp, ClaPara.Port.ToString());
-                        sntpClient.Connect();
+                        try { sntpClient.Connect(); } catch (Exception) { }
                         dt = sntpClient.ReceiveTimestamp;
+                    }
+                    if (dt.Year < 2000)
+                    {
+                        this.Dispatcher.BeginInvoke(new Action<string>((string strmsg) => {
+                            Fun_ListMsg(strmsg);
+                        }), "校时失败：未获取到服务器时间！");
+                        continue;
                     }
                     // The format arguments are evaluated before BeginInvoke, so WriteTime runs on
                     // this worker thread. Only the log line is marshalled to the UI.
@@ -603,6 +614,7 @@ namespace Zenrelor
                     Microsoft.Win32.RegistryKey regkey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                     if (regkey == null) regkey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
                     regkey.SetValue(strafile, strPath);
+                    regkey.Close();
                 }
                 else
                 {
@@ -612,6 +624,7 @@ namespace Zenrelor
                     Microsoft.Win32.RegistryKey regkey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                     if (regkey == null) regkey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
                     regkey.DeleteValue((strafile), false);
+                    regkey.Close();
                 }
                 // The INI setting is written only when the registry step did not throw.
                 ClaFile.WriteIni("Para", "AutoStart", bl ? "1" : "0", ClaPara.strSetFilePath);
