@@ -295,7 +295,7 @@ namespace Zenrelor
                         // server. That board is skipped and the loop goes on to the next code.
                         if (dt.Year < 2000)
                         {
-                            Fun_ListMsg(string.Format("校时失败：未获取到服务器时间！"));
+                            Fun_ListMsg("校时失败：未获取到服务器时间！");
                             continue;
                         }
                         // Every board command goes to port 4001 at the row's IP. The row's Address
@@ -314,10 +314,10 @@ namespace Zenrelor
             // This runs on a worker thread, so each control value is read through its Dispatcher.
             // The values are taken once, so later edits have no effect until the loop is
             // restarted.
-            int txtcode1 = (int)ptime.txtcode1.Dispatcher.Invoke(new Func<int>(() => { return int.Parse(ptime.txtcode1.Text); })); ;
-            int txtcode2 = (int)ptime.txtcode2.Dispatcher.Invoke(new Func<int>(() => { return int.Parse(ptime.txtcode2.Text); })); ;
-            bool chklocal = (bool)ptime.radlocal.Dispatcher.Invoke(new Func<bool>(() => { return ptime.radlocal.IsChecked.Value; })); 
-            int interval = (int)ptime.txtInterval.Dispatcher.Invoke(new Func<int>(() => { return int.Parse(ptime.txtInterval.Text); }));
+            int txtcode1 = ptime.txtcode1.Dispatcher.Invoke(new Func<int>(() => { return int.Parse(ptime.txtcode1.Text); }));
+            int txtcode2 = ptime.txtcode2.Dispatcher.Invoke(new Func<int>(() => { return int.Parse(ptime.txtcode2.Text); }));
+            bool chklocal = ptime.radlocal.Dispatcher.Invoke(new Func<bool>(() => { return ptime.radlocal.IsChecked.Value; })); 
+            int interval = ptime.txtInterval.Dispatcher.Invoke(new Func<int>(() => { return int.Parse(ptime.txtInterval.Text); }));
            
             // The interval is entered in seconds. CheckPara rejects values below 10, so each pause
             // is at least 10000 ms.
@@ -325,7 +325,7 @@ namespace Zenrelor
             while (ClaPara.Run)
             {
                 // dtBoard is edited on the UI thread, so each pass reads a copy taken there.
-                DataTable dtPass = (DataTable)this.Dispatcher.Invoke(new Func<DataTable>(() => { return dtBoard.Copy(); }));
+                DataTable dtPass = this.Dispatcher.Invoke(new Func<DataTable>(() => { return dtBoard.Copy(); }));
                 for (int i = txtcode1; i <= txtcode2; i++)
                 {
                     drs = dtPass.Select("code='" + i.ToString() + "'");
@@ -475,10 +475,10 @@ namespace Zenrelor
             if (!System.IO.File.Exists(AppDomain.CurrentDomain.BaseDirectory + "Data.xml"))
             {
                 dtBoard.Columns.Add(new DataColumn("xuan", typeof(bool)));
-                dtBoard.Columns.Add(("Code"));
-                dtBoard.Columns.Add(("BoardName"));
-                dtBoard.Columns.Add(("Address"));
-                dtBoard.Columns.Add(("IPAddress"));
+                dtBoard.Columns.Add("Code");
+                dtBoard.Columns.Add("BoardName");
+                dtBoard.Columns.Add("Address");
+                dtBoard.Columns.Add("IPAddress");
                 dtBoard.TableName = "dtBoard";
             }
             else
@@ -623,7 +623,7 @@ namespace Zenrelor
                     string strafile = strPath.Substring(strPath.LastIndexOf("\\") + 1);
                     Microsoft.Win32.RegistryKey regkey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                     if (regkey == null) regkey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
-                    regkey.DeleteValue((strafile), false);
+                    regkey.DeleteValue(strafile, false);
                     regkey.Close();
                 }
                 // The INI setting is written only when the registry step did not throw.
