@@ -24,7 +24,7 @@ namespace Zenrelor
         public static extern int GetWindowLong(IntPtr hwnd, int nIndex);
 
         [DllImport("user32.dll", EntryPoint = "SetWindowLong")]
-        public static extern int SetWindowLong(IntPtr hMenu, int nIndex, int dwNewLong);
+        public static extern int SetWindowLong(IntPtr hWnd, int nIndex, int dwNewLong);
 
         [DllImport("user32.dll", EntryPoint = "SetWindowPos")]
         private static extern int SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int X, int Y, int cx, int cy, int uFlags);
@@ -48,11 +48,11 @@ namespace Zenrelor
         }
         #endregion
         #region 禁止窗口最大化
-        private void DisableMaxmizebox(bool isDisable)
+        private void DisableMaximizeBox(bool isDisable)
         {
             #region const_variables
             const int GWL_STYLE = -16;
-            const int WS_MAXIMIZE = 0x00010000;
+            const int WS_MAXIMIZEBOX = 0x00010000;
             const int WS_MINIMIZEBOX = 0x00020000;
 
             const uint SWP_NOSIZE = 0x0001;
@@ -66,12 +66,12 @@ namespace Zenrelor
 
             if (isDisable)
             {
-                style &= ~WS_MAXIMIZE;//取消最大化按钮
+                style &= ~WS_MAXIMIZEBOX;//取消最大化按钮
                 style &= ~WS_MINIMIZEBOX; //取消最小化按钮
             }
             else
             {
-                style |= WS_MAXIMIZE;
+                style |= WS_MAXIMIZEBOX;
                 style |= WS_MINIMIZEBOX;
             }
             SetWindowLong(myHwnd, GWL_STYLE, style);
@@ -82,7 +82,7 @@ namespace Zenrelor
         #endregion
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            DisableMaxmizebox(true);     //窗口加载完成，设置样式      
+            DisableMaximizeBox(true);     //窗口加载完成，设置样式      
             thTime = new Thread(ListTime);
             thTime.IsBackground = true;
             thTime.Start();
