@@ -42,11 +42,10 @@ namespace Zenrelor
                     try
                     {
                         SNTPTimeClient objSock = new SNTPTimeClient(ip.ToString(), port.ToString());
-                        // Settings are saved only after the connection and the timestamp read both
-                        // succeed; any exception skips every write below, so a failed check leaves
-                        // the old values in memory and in the file.
+                        // Settings are saved only after the server answers; any exception skips
+                        // every write below, so a failed check leaves the old values in memory and
+                        // in the file.
                         objSock.Connect();
-                        DateTime time = objSock.ReceiveTimestamp;
                         ClaPara.Ntp = ip.ToString();
                         ClaPara.Port = port;
                         ClaPara.blNtp = true;
